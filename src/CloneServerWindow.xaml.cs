@@ -274,10 +274,8 @@ namespace ConquerLoader.Forms.WPF
                 ? string.Format(T("cloneSuccessCopied", "Realm clonado.\nArchivos copiados en:\n{0}"), destDir)
                 : string.Format(T("cloneSuccessEmpty", "Realm creado.\nCarpeta lista (sin copia de files):\n{0}"), destDir);
 
+            // The dialog stays open so the new folder can be opened; closing it then reports true.
             MessageBox.Show(msg, Title, MessageBoxButton.OK, MessageBoxImage.Information);
-
-            DialogResult = true;
-            Close();
         }
 
         private void OnCopyProgress(CloneProgress progress)
@@ -332,7 +330,7 @@ namespace ConquerLoader.Forms.WPF
                 return;
             }
 
-            DialogResult = false;
+            DialogResult = CreatedServer != null;
             Close();
         }
 
